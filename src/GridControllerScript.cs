@@ -1363,7 +1363,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 			}
 
 			// Special case location. If the Master Bomb has been randomly selected the spawn position must be in a valid empty area.
-			if (randBlock == (int) GridEntityScript.EType.SeedBomb)
+			if (randBlock == (int) GridEntityScript.EType.SeedBombTile)
 			{
 				IntVector2 position;
 				if (GetPositionForSeedBomb(out position))
@@ -1382,9 +1382,9 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 			SpecialScript.EType specialType = SpecialScript.EType.Death;
 			if (randBlock == (int)GridEntityScript.EType.Special)
 			{
-				// This picks any special type below Death. Death stays the default for every other
+				// This picks any special type below Noof. Death stays the default for every other
 				// entity.
-				specialType = (SpecialScript.EType)RandomExt.Range(0, (int)SpecialScript.EType.Death);
+				specialType = (SpecialScript.EType)RandomExt.Range(0, (int)SpecialScript.EType.Noof);
 			}
 
 			// Create tile on a random free cell.
@@ -1581,7 +1581,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 			foreach (var item in lastGameSnapshot.items)
 			{
 				// Sanity check, Only allow data that fits on grid and is a valid type.
-				if ((int) item.type >= 0 && (int) item.type < (int) GridEntityScript.EType.None &&
+				if ((int) item.type >= 0 && (int) item.type < (int) GridEntityScript.EType.Noof &&
 				    item.position.x < grid.numCells.x && item.position.y < grid.numCells.y)
 				{
 					// Loaded items snap straight into their cells and keep their saved axis,

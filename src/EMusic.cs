@@ -1,0 +1,9 @@
+/// <summary>
+/// Music tracks, indexing MusicControllerScript.music.
+/// </summary>
+public enum EMusic
+{
+	StartupMusic,
+	TitleMusic,
+	IngameMusic,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Sound effects, indexing SFXControllerScript.sounds.
+/// </summary>
+public enum ESound
+{
+	Click,
+	CollectToken,
+}

@@ -436,7 +436,6 @@ public static class Scenes
 	{
 		GameObject go = Go("ConfigCommon");
 		ConfigCommonScript config = go.AddComponent<ConfigCommonScript>();
-		config.enableDefaultBackgrounds = true;
 		config.skillzSupport = options.skillz ? ConfigCommonScript.ESkillzSupport.Exclusive : ConfigCommonScript.ESkillzSupport.None;
 		go.SetActive(true);
 	}

@@ -5,10 +5,7 @@ using UnityEngine;
 /// </summary>
 public class NamedArrayAttribute : PropertyAttribute
 {
-	public readonly System.Type names;
-
 	public NamedArrayAttribute(System.Type names)
 	{
-		this.names = names;
 	}
 }

@@ -6,14 +6,7 @@ using UnityEngine;
 /// </summary>
 public class NamedRangeArrayAttribute : PropertyAttribute
 {
-	public readonly System.Type names;
-	public readonly float min;
-	public readonly float max;
-
 	public NamedRangeArrayAttribute(System.Type names, float min, float max)
 	{
-		this.names = names;
-		this.min = min;
-		this.max = max;
 	}
 }

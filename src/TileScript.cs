@@ -73,8 +73,7 @@ public class TileScript : MonoBehaviour {
 		this.health = wasLoaded ? health : Mathf.RoundToInt(health * healthMultiplier);
 		axis = forceRandomAxis == -1 ? RandomExt.Range(0, 4, true) : forceRandomAxis;
 		transform.localRotation = Quaternion.LookRotation(axes[axis]);
-		if (col)
-			col.enabled = true;
+		col.enabled = true;
 		SetState(EState.Normal);
 		UpdateColour();
 	}
@@ -91,8 +90,8 @@ public class TileScript : MonoBehaviour {
 			return;
 
 		health--;
-		// Only the first impact in a frame is heard; intro tiles have no grid.
-		if (grid && grid.CanPlayImpact())
+		// Only the first impact in a frame is heard.
+		if (grid.CanPlayImpact())
 			SFXControllerScript.instance.PlaySound(impactSound);
 
 		if (health <= 0)
@@ -110,8 +109,7 @@ public class TileScript : MonoBehaviour {
 	{
 		SetState(EState.Dying);
 		// A dying tile no longer blocks balls; it is released once dyingTime has passed.
-		if (col)
-			col.enabled = false;
+		col.enabled = false;
 
 		GameObject go = grid.destructionEffectPool.GetFreeObject(false);
 		if (go)

@@ -134,7 +134,6 @@ public class SocialControllerScript : MonoBehaviour
 {
 	public static SocialControllerScript instance { get; private set; }
 	public int latestScore { get; private set; }
-	public bool latestUsedContinue { get; private set; }
 	public int bestScore { get; private set; }
 
 	void Awake() { instance = this; }
@@ -146,7 +145,6 @@ public class SocialControllerScript : MonoBehaviour
 	public void SubmitLatestScore(int score, bool usedContinue)
 	{
 		latestScore = score;
-		latestUsedContinue = usedContinue;
 		Debug.Log("Social: latest score " + score + (usedContinue ? " (continued)" : ""));
 	}
 

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5;
 		public float aspect => Screen.width / (float)Screen.height;
 

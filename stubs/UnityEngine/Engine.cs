@@ -138,9 +138,9 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Calls a method found by name as Unity does (public or private, inherited), passing arg when
-		/// it takes one parameter; false when there is none.
+		/// it takes one parameter.
 		/// </summary>
-		internal static bool Call(object target, string name, object arg = null)
+		internal static void Call(object target, string name, object arg = null)
 		{
 			var key = (target.GetType(), name);
 			if (!methods.TryGetValue(key, out MethodInfo m))
@@ -149,10 +149,7 @@ namespace UnityEngine
 					m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
 				methods[key] = m;
 			}
-			if (m == null)
-				return false;
-			m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { arg }, null);
-			return true;
+			m?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { arg }, null);
 		}
 	}
 

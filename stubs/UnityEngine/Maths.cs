@@ -10,23 +10,11 @@ namespace UnityEngine
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
 		public static Vector2 zero => new Vector2(0, 0);
-		public static Vector2 one => new Vector2(1, 1);
-		public float sqrMagnitude => x * x + y * y;
-		public float magnitude => Mathf.Sqrt(sqrMagnitude);
-		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
+		public float magnitude => Mathf.Sqrt(x * x + y * y);
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
-		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => a * d;
-		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
 	}
 
 	public struct Vector3
@@ -34,12 +22,10 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) : this(x, y, 0) { }
 
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 up => new Vector3(0, 1, 0);
-		public static Vector3 down => new Vector3(0, -1, 0);
 		public static Vector3 left => new Vector3(-1, 0, 0);
 		public static Vector3 right => new Vector3(1, 0, 0);
 		public static Vector3 forward => new Vector3(0, 0, 1);
@@ -47,15 +33,12 @@ namespace UnityEngine
 
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public float magnitude => Mathf.Sqrt(sqrMagnitude);
-		public Vector3 normalized => Normalize(this);
-		public void Normalize() { this = Normalize(this); }
+		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
-		public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		/// <summary>Unity's cross product: Cross(up, forward) == right.</summary>
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
-		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z));
@@ -126,7 +109,6 @@ namespace UnityEngine
 
 		/// <summary>Degrees, applied z, then x, then y, as Unity.</summary>
 		public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
 		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
@@ -143,7 +125,7 @@ namespace UnityEngine
 				Vector3 ax = Vector3.Cross(Vector3.forward, f);
 				return ax.sqrMagnitude < 1e-12f ? (f.z > 0 ? identity : AngleAxis(180, Vector3.up)) : AngleAxis(Vector3.Angle(Vector3.forward, f), ax);
 			}
-			r.Normalize();
+			r = r.normalized;
 			Vector3 u = Vector3.Cross(f, r);
 			// rotation matrix with columns r, u, f
 			float t = r.x + u.y + f.z, s;
@@ -205,8 +187,6 @@ namespace UnityEngine
 
 		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1 - 1e-6f;
 		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
 	}
 
 	public static class Mathf
@@ -251,17 +231,13 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1) { }
 
 		public static Color white => new Color(1, 1, 1);
-		public static Color black => new Color(0, 0, 0);
 		public static Color red => new Color(1, 0, 0);
-		public static Color clear => new Color(0, 0, 0, 0);
 
 		public static Color Lerp(Color x, Color y, float t)
 		{
 			t = Mathf.Clamp01(t);
 			return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
 		}
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 	}
 
 	/// <summary>Axis-aligned box.</summary>
@@ -271,7 +247,7 @@ namespace UnityEngine
 
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-		public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+		public Vector3 size => extents * 2f;
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
 
@@ -287,21 +263,17 @@ namespace UnityEngine
 			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
 		}
 
-		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
 		public void Encapsulate(Bounds b) => SetMinMax(Vector3.Min(min, b.min), Vector3.Max(max, b.max));
-
-		public override string ToString() => string.Format("Center: {0}, Extents: {1}", center, extents);
 	}
 
 	public struct Ray
 	{
-		Vector3 o, d;
+		public Vector3 origin { get; }
+		public Vector3 direction { get; }
 
-		public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 
-		public Vector3 origin { get => o; set => o = value; }
-		public Vector3 direction { get => d; set => d = value.normalized; }
-		public Vector3 GetPoint(float distance) => o + d * distance;
+		public Vector3 GetPoint(float distance) => origin + direction * distance;
 	}
 
 	public struct Plane
@@ -310,9 +282,6 @@ namespace UnityEngine
 		float dist;
 
 		public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; dist = -Vector3.Dot(n, inPoint); }
-
-		public Vector3 normal => n;
-		public float distance => dist;
 
 		/// <summary>True when the ray meets the plane ahead of its origin; enter is the distance (0 when parallel).</summary>
 		public bool Raycast(Ray ray, out float enter)

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions
 	{
-		RequireReceiver,
 		DontRequireReceiver
 	}
 
@@ -34,7 +33,6 @@ namespace UnityEngine
 		/// </summary>
 		public static void Destroy(Object obj) => Engine.pendingDestroy.Add(obj);
 
-		public static Object Instantiate(Object original, Transform parent = null) => Clone(original, parent);
 		public static T Instantiate<T>(T original, Transform parent = null) where T : Object => (T)Clone(original, parent);
 
 		// Builds a copy of the original's tree, copies the component fields with references into the
@@ -183,13 +181,13 @@ namespace UnityEngine
 		public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
 		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
+		public T[] GetComponentsInChildren<T>() => Tree(false).SelectMany(g => g.components).OfType<T>().ToArray();
 
-		public T GetComponentInParent<T>(bool includeInactive = false)
+		public T GetComponentInParent<T>()
 		{
 			for (Transform t = transform; t != null; t = t.parent)
 			{
-				if (includeInactive || t.gameObject.activeInHierarchy)
+				if (t.gameObject.activeInHierarchy)
 					foreach (T c in t.gameObject.components.OfType<T>())
 						return c;
 			}
@@ -212,15 +210,12 @@ namespace UnityEngine
 		/// <summary>
 		/// Calls the method on every MonoBehaviour of this object (none when it is inactive).
 		/// </summary>
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool found = false;
 			if (activeInHierarchy)
 				foreach (Component c in components.ToArray())
 					if (c is MonoBehaviour)
-						found |= Engine.Call(c, methodName, value);
-			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.Log("SendMessage " + methodName + " has no receiver!");
+						Engine.Call(c, methodName, value);
 		}
 	}
 
@@ -232,12 +227,10 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public Component GetComponent(string type) => gameObject.GetComponent(type);
-		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 		public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, options);
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -277,7 +270,7 @@ namespace UnityEngine
 	{
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		Transform parentT;
 		internal readonly List<Transform> children = new List<Transform>();
@@ -286,15 +279,9 @@ namespace UnityEngine
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
 
-		public Transform parent { get => parentT; set => SetParent(value); }
+		public Transform parent => parentT;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-
-		public IEnumerator GetEnumerator()
-		{
-			for (int i = 0; i < children.Count; i++)
-				yield return children[i];
-		}
 
 		internal void Link(Transform p)
 		{

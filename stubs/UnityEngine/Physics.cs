@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		Force,
 		Acceleration,
-		Impulse,
 		VelocityChange,
 	}
 
@@ -91,7 +90,6 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		public Vector3 point;
 		public Vector3 normal;
 	}
 
@@ -104,10 +102,10 @@ namespace UnityEngine
 		public ContactPoint[] contacts { get; private set; }
 		public GameObject gameObject { get { return collider.gameObject; } }
 
-		internal Collision(Collider other, Vector3 normal, Vector3 point)
+		internal Collision(Collider other, Vector3 normal)
 		{
 			collider = other;
-			contacts = new[] { new ContactPoint { point = point, normal = normal } };
+			contacts = new[] { new ContactPoint { normal = normal } };
 		}
 	}
 
@@ -122,11 +120,6 @@ namespace UnityEngine
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
 		{
 			ignored[layer1, layer2] = ignored[layer2, layer1] = ignore;
-		}
-
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-		{
-			return ignored[layer1, layer2];
 		}
 
 		/// <summary>
@@ -207,9 +200,9 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					Vector3 n, p;
+					Vector3 n;
 					float depth;
-					if (!Overlap(s, c, out n, out p, out depth))
+					if (!Overlap(s, c, out n, out depth))
 					{
 						continue;
 					}
@@ -231,8 +224,8 @@ namespace UnityEngine
 							Resolve(other, -n, depth * 0.5f);
 						}
 						string msg = enter ? "OnCollisionEnter" : "OnCollisionStay";
-						s.gameObject.SendMessage(msg, new Collision(c, n, p), SendMessageOptions.DontRequireReceiver);
-						c.gameObject.SendMessage(msg, new Collision(s, -n, p), SendMessageOptions.DontRequireReceiver);
+						s.gameObject.SendMessage(msg, new Collision(c, n), SendMessageOptions.DontRequireReceiver);
+						c.gameObject.SendMessage(msg, new Collision(s, -n), SendMessageOptions.DontRequireReceiver);
 					}
 				}
 			}
@@ -260,15 +253,13 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Sphere s against sphere or box c: normal n from c toward s, contact point p, depth of
-		/// penetration.
+		/// Sphere s against sphere or box c: normal n from c toward s, depth of penetration.
 		/// </summary>
-		static bool Overlap(SphereCollider s, Collider c, out Vector3 n, out Vector3 p, out float depth)
+		static bool Overlap(SphereCollider s, Collider c, out Vector3 n, out float depth)
 		{
 			Vector3 cs = s.transform.TransformPoint(s.center);
 			float rs = s.radius * MaxScale(s.transform);
 			n = Vector3.up;
-			p = cs;
 			depth = 0f;
 			if (c is SphereCollider o)
 			{
@@ -283,15 +274,10 @@ namespace UnityEngine
 				{
 					n = d / dist;
 				}
-				p = cs - n * rs;
 				depth = r - dist;
 				return true;
 			}
-			BoxCollider b = c as BoxCollider;
-			if (b == null)
-			{
-				return false;
-			}
+			BoxCollider b = (BoxCollider)c;
 			// In the box's own frame: h is the half size, q the closest point to the sphere centre.
 			Quaternion rot = b.transform.rotation;
 			Vector3 bc = b.transform.TransformPoint(b.center);
@@ -306,17 +292,14 @@ namespace UnityEngine
 				if (gap.x < gap.y && gap.x < gap.z)
 				{
 					ln = new Vector3(Mathf.Sign(l.x), 0f, 0f);
-					q.x = ln.x * h.x;
 				}
 				else if (gap.y < gap.z)
 				{
 					ln = new Vector3(0f, Mathf.Sign(l.y), 0f);
-					q.y = ln.y * h.y;
 				}
 				else
 				{
 					ln = new Vector3(0f, 0f, Mathf.Sign(l.z));
-					q.z = ln.z * h.z;
 				}
 				n = rot * ln;
 				depth = Vector3.Dot(gap, Abs(ln)) + rs;
@@ -332,7 +315,6 @@ namespace UnityEngine
 				n = rot * (d / dist);
 				depth = rs - dist;
 			}
-			p = bc + rot * q;
 			return true;
 		}
 

@@ -34,7 +34,7 @@ namespace UnityEngine
 		}
 
 		public void Stop() => playing = false;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
 	public enum FontStyle
@@ -47,7 +47,7 @@ namespace UnityEngine
 		// Nothing rebuilds a font texture here.
 		public static event System.Action<Font> textureRebuilt;
 
-		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
+		public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
 	}
 
 	public class Texture : Object
@@ -75,8 +75,6 @@ namespace UnityEngine
 	{
 		internal Renderer owner;
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
-		public Material() { }
 
 		public Material(Material source)
 		{

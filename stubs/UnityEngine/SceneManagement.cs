@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class AsyncOperation
 	{
-		public bool isDone => true;
 	}
 }
 

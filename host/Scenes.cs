@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The start options: save folder, random seed, Skillz-exclusive build, config file.
+/// The start options: save folder, random seed, Skillz-exclusive build, config file, screen size.
 /// </summary>
 public class Options
 {
@@ -15,6 +15,7 @@ public class Options
 	public int? seed;
 	public bool skillz;
 	public string config;
+	public int width = 1080, height = 1920;
 }
 
 public static class Scenes
@@ -34,8 +35,8 @@ public static class Scenes
 		}
 		LayerMask.SetLayerNames("Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Tile", "Ball", "Pickup", "IgnorePaddle", "Paddle");
 		Physics.IgnoreLayerCollision(LayerMask.NameToLayer("IgnorePaddle"), LayerMask.NameToLayer("Paddle"));
-		Screen.width = 1080;
-		Screen.height = 1920;
+		Screen.width = o.width;
+		Screen.height = o.height;
 		Directory.CreateDirectory(o.save);
 		Application.persistentDataPath = o.save;
 		SceneManager.RegisterScene("GameScene", BuildGameScene);
@@ -116,6 +117,7 @@ public static class Scenes
 		services.AddComponent<BackgroundLoadManagerScript>();
 		services.AddComponent<SkillzWrapperScript>();
 		services.AddComponent<FlurryControllerScript>();
+		services.AddComponent<SocialControllerScript>();
 		Go("SaveData", root).AddComponent<SaveDataScript>();
 		GameObject audio = Go("Music", root);
 		audio.AddComponent<AudioSource>();
@@ -141,7 +143,7 @@ public static class Scenes
 		IngamePanelScript ingame = Add<IngamePanelScript>(ui, "IngamePanel");
 		LevelEndPanelScript levelEnd = Add<LevelEndPanelScript>(ui, "LevelEndPanel");
 		ShopPanelScript shop = Add<ShopPanelScript>(ui, "ShopPanel");
-		shop.itemPrices = new[] { 100, 100, 150, 150, 200, 200, 250, 250, 300, 300, 400, 400, 500, 500, 500, 500, 750, 750, 750, 750, 1000, 1000, 1000, 1000 };
+		shop.itemPrices = new[] { 0, 100, 150, 150, 200, 200, 250, 250, 300, 300, 400, 400, 500, 500, 500, 500, 750, 750, 750, 750, 1000, 1000, 1000, 1000 };
 		ContinuePanelScript cont = Add<ContinuePanelScript>(ui, "ContinuePanel");
 		cont.tokenCost = 20;
 		Add<UILabel>(cont.gameObject, "CostLabel").text = "CONTINUE " + cont.tokenCost;
@@ -292,7 +294,7 @@ public static class Scenes
 		// Top, Bottom, Both.
 		gc.easySpawnDirectionWeights = new[] { 1f, 1f, 0.3f };
 		gc.hardSpawnDirectionWeights = new[] { 1f, 1f, 1f };
-		gc.gameOverDistance = 1;
+		gc.gameOverDistance = 0;
 		gc.break100Sound = Clips("Break100")[0];
 		gc.fireBallSound = Clips("FireBall")[0];
 		gc.wipeoutEffect = Feedback(root, "WIPEOUT");
@@ -526,6 +528,12 @@ public static class Scenes
 					gc.PushState(EGameState.Shop);
 				}
 				break;
+			case "buy":
+				if (Shown(gc.shopPanelScript))
+				{
+					gc.shopPanelScript.SelectItem(int.Parse(w[1]));
+				}
+				break;
 			case "back":
 				if (Shown(gc.shopPanelScript))
 				{
@@ -579,7 +587,20 @@ public static class Scenes
 		ShopAlertButtonScript shopButton = gc.titlescreenPanelScript.GetComponentInChildren<ShopAlertButtonScript>();
 		s.Append(shopButton && shopButton.token.activeSelf ? " | shop token" : "").Append(shopButton && shopButton.arrow.activeSelf ? " arrow" : "");
 		s.Append(gc.globalPanelScript.notificationBadge.activeSelf ? " | games badge" : "");
-		s.AppendLine(grid.introBallRoot.activeSelf ? " | intro ball" : "");
+		s.Append(grid.introBallRoot.activeSelf ? " | intro ball" : "");
+		// The ball style: the intro ball's on the title, in play the launch (or first moving) ball's.
+		BallScript styleBall = gc.GetState() == EGameState.Title ? grid.introBallRoot.GetComponentInChildren<BallScript>()
+			: gc.GetState() == EGameState.Ingame ? grid.entityPools[0].GetAllActiveObjectsList().Select(o => o.GetComponent<BallScript>()).FirstOrDefault(b => b.state != BallScript.EState.Pickup)
+			: null;
+		s.AppendLine(styleBall ? " | ball " + styleBall.type : "");
+		// The shop's items: owned ones, the active one (item 1 when none is set) and the prices of the rest.
+		ShopPanelScript shop = gc.shopPanelScript;
+		if (shop.GetPanelState() != PanelScript.EState.Closed)
+		{
+			int[] items = Enumerable.Range(1, shop.itemPrices.Length).ToArray();
+			s.AppendLine($"shop: tokens {SaveDataScript.instance.GetTokens()} | owned {string.Join(" ", items.Where(shop.IsOwned))} | active {(SaveDataScript.instance.GetActiveItem() ?? "shopitem1").Substring(8)}"
+				+ $" | for sale {string.Join(" ", items.Where(n => !shop.IsOwned(n)).Select(n => n + ":" + shop.itemPrices[n - 1]))}");
+		}
 		if (gc.IsTutorialDisplayed())
 		{
 			s.AppendLine("TUTORIAL");

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Tokens, the best score per level and the active shop item, kept in one file.
+/// Tokens, the best score per level, the owned shop items and the active one, kept in one file.
 /// </summary>
 public class SaveDataScript : MonoBehaviour
 {
@@ -12,6 +12,7 @@ public class SaveDataScript : MonoBehaviour
 		public int tokens;
 		public Dictionary<int, int> bestScores = new Dictionary<int, int>();
 		public string activeItem;
+		public List<string> ownedItems = new List<string>();
 	}
 
 	const string fileName = "savedata.dat";
@@ -53,6 +54,9 @@ public class SaveDataScript : MonoBehaviour
 	public int GetTokens()											{ return data.tokens; }
 	public void SetTokens(int tokens)								{ data.tokens = tokens; Save(); }
 	public string GetActiveItem()									{ return data.activeItem; }
+	public void SetActiveItem(string item)							{ data.activeItem = item; Save(); }
+	public bool IsItemOwned(string item)							{ return data.ownedItems.Contains(item); }
+	public void AddOwnedItem(string item)							{ data.ownedItems.Add(item); Save(); }
 
 	/// <summary>
 	/// The best score of the current level, 0 when none is stored.

@@ -28,8 +28,9 @@ public class SwipeDetectionScript : MonoBehaviour {
 
 	void Update () {
 		bool held = Input.GetMouseButton(0);
-		// Cleared only once the button is neither held nor just released.
-		if (cursorMode == ECursor.Off || !held && !Input.GetMouseButtonUp(0))
+		// Cleared only once the button is neither held nor just released, and whenever the game
+		// takes no input.
+		if (cursorMode == ECursor.Off || !GameControllerScript.instance.IsGameInteractive() || !held && !Input.GetMouseButtonUp(0))
 		{
 			pressed = false;
 			lastSwipeVector = Vector2.zero;

@@ -13,6 +13,8 @@ public class ValueAndChangeDisplayScript : MonoBehaviour
 
 	int from, to;
 	float timer;
+	// Whether the count runs from a SetValue value, and whether the last call was SetValue.
+	bool fromSetValue, afterSetValue;
 
 	void Update()
 	{
@@ -31,15 +33,17 @@ public class ValueAndChangeDisplayScript : MonoBehaviour
 
 	/// <summary>
 	/// Shows value at once. The level end calls this with the tokens before play and then
-	/// UpdateValue with the new total on every frame, so the value the count started from is
+	/// UpdateValue with the new total on every frame, so a count already started from value is
 	/// left counting.
 	/// </summary>
 	public void SetValue(int value)
 	{
-		if(value == from)
+		afterSetValue = true;
+		if(fromSetValue && value == from)
 		{
 			return;
 		}
+		fromSetValue = true;
 		from = to = value;
 		timer = changeTime;
 		valueLabel.text = value.ToString();
@@ -51,11 +55,14 @@ public class ValueAndChangeDisplayScript : MonoBehaviour
 	/// </summary>
 	public void UpdateValue(int target, string text)
 	{
+		bool afterSet = afterSetValue;
+		afterSetValue = false;
 		if(target == to)
 		{
 			return;
 		}
 		from = Shown();
+		fromSetValue = afterSet;
 		to = target;
 		timer = 0f;
 		int change = to - from;

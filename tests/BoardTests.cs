@@ -228,7 +228,7 @@ public class BoardTests
 		Scenes.Do("pause");
 		string file = Path.Combine(Application.persistentDataPath, "gamesave.dat");
 		Assert.True(File.Exists(file));
-		Place<TileScript>(EType.NormalTile, 2, 9, 50);
+		Place<TileScript>(EType.NormalTile, 2, 7, 50);
 		Fire();
 		Play.Until(() => Grid.GetState() == GridControllerScript.EState.Death, 10);
 		Scenes.Do("pause");
@@ -251,19 +251,35 @@ public class BoardTests
 		Assert.Equal(restored ? "3" : "1", Grid.paddle.ballCountLabel.text);
 	}
 
-	/// <summary>Job 12: the active shop item sets the model of every pooled ball and the intro ball; an unknown id keeps it.</summary>
+	/// <summary>Jobs 12 and 14: an item bought in the shop is paid, owned and active, and after back every ball wears its style; too few tokens buy nothing, owned items are free and no longer count as affordable; all survive a restart.</summary>
 	[Fact]
-	public void ShopItemSetsEveryBallModel()
+	public void ShopItemBoughtStylesEveryBall()
 	{
-		Play.Boot();
-		GameSceneScript.instance.ShopItemActive("shopitem3");
-		GameSceneScript.instance.ShopItemActive("nosuchitem");
-		IEnumerable<BallScript> balls = Grid.entityPools[0].GetAllObjects().Select(g => g.GetComponent<BallScript>())
-			.Append(Grid.introBallRoot.GetComponentInChildren<BallScript>(true));
-		foreach (BallScript ball in balls)
+		string save = Play.Boot();
+		SaveDataScript.instance.SetTokens(350);
+		Scenes.Do("buy 2");
+		Assert.Equal(350, SaveDataScript.instance.GetTokens());
+		Scenes.Do("shop");
+		Scenes.Do("buy 2");
+		Scenes.Do("buy 3");
+		Scenes.Do("buy 24");
+		Assert.Equal(100, SaveDataScript.instance.GetTokens());
+		Assert.False(Play.Game.shopPanelScript.CanIAffordToBuySomething());
+		Scenes.Do("back");
+		for (int boot = 0; boot < 2; boot++)
 		{
-			Assert.Equal(new[] { (int)EBall.EyeEye }, Enumerable.Range(0, ball.models.Length).Where(i => ball.models[i].activeSelf));
+			IEnumerable<BallScript> balls = Grid.entityPools[0].GetAllObjects().Select(g => g.GetComponent<BallScript>())
+				.Append(Grid.introBallRoot.GetComponentInChildren<BallScript>(true));
+			foreach (BallScript ball in balls)
+			{
+				Assert.Equal(new[] { (int)EBall.EyeEye }, Enumerable.Range(0, ball.models.Length).Where(i => ball.models[i].activeSelf));
+			}
+			Play.Boot(save);
 		}
+		Scenes.Do("shop");
+		Scenes.Do("buy 2");
+		Assert.Equal(100, SaveDataScript.instance.GetTokens());
+		Assert.Equal("shopitem2", SaveDataScript.instance.GetActiveItem());
 	}
 
 	static BallScript Shoot(int x, int y, EBall style)

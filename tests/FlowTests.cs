@@ -22,11 +22,10 @@ public class FlowTests
 	}
 
 	// Drags down the screen (aims at the top wall, so the ball comes back to the paddle) at each aim
-	// until the game leaves play; a piece within distance of the paddle ends it.
-	static void Lose(int distance)
+	// until the game leaves play: a tile has reached the paddle's cell.
+	static void Lose()
 	{
-		Play.Grid.gameOverDistance = distance;
-		for (int i = 0; i < 6 && Play.Game.GetState() == EGameState.Ingame; i++)
+		for (int i = 0; i < 30 && Play.Game.GetState() == EGameState.Ingame; i++)
 		{
 			Scenes.Drag(0.5f, 0.5f, 0.5f, 0.4f);
 			Play.Until(() => Play.Grid.GetState() == EGrid.Launch || Play.Game.GetState() != EGameState.Ingame, 20);
@@ -85,6 +84,8 @@ public class FlowTests
 		Assert.Equal(bar.onscreenPosition, bar.transform.localPosition);
 		Scenes.Run(1);
 		Assert.Equal(EScene.Start, Scene.GetState());
+		Scenes.Drag(0.5f, 0.5f, 0.5f, 0.4f);
+		Assert.Equal(EGrid.Launch, Play.Grid.GetState());
 		Scenes.Do("tutorial");
 		Assert.False(Play.Game.IsTutorialDisplayed());
 		Assert.Equal(bar.offscreenPosition, bar.transform.localPosition);
@@ -179,15 +180,16 @@ public class FlowTests
 		Assert.Equal("2", Play.Game.scoreLabel.text);
 	}
 
-	/// <summary>Job 5: caught balls end the round, a stronger row comes, pieces hop; a piece in reach ends the game in slow motion with the result.</summary>
+	/// <summary>Job 5: caught balls end the round, a stronger row comes, pieces hop; a tile on the paddle's cell ends the game in slow motion with the result, and the level end counts the game's tokens once.</summary>
 	[Theory]
-	[InlineData(0, "NEW RECORD", 3)]
-	[InlineData(9, "BEST 9", 9)]
+	[InlineData(0, "NEW RECORD", 9)]
+	[InlineData(20, "BEST 20", 20)]
 	public void GameEndsWhenPieceReachesPaddle(int best, string result, int stored)
 	{
 		Play.Boot();
 		SaveDataScript.instance.SetScore(best);
 		Play.StartRound();
+		Play.Game.AwardTokens(1, "BONUS");
 		Dictionary<GridEntityScript, IntVector2> before = Pieces().ToDictionary(p => p, p => p.gridCell);
 		Scenes.Drag(0.5f, 0.5f, 0.5f, 0.4f);
 		Vector3 last = Vector3.one * 100;
@@ -215,13 +217,19 @@ public class FlowTests
 				Assert.Equal(2, piece.GetComponent<TileScript>()?.health ?? 2);
 			}
 		}
-		Lose(5);
-		Assert.Contains(Pieces(), p => Reach(p.gridCell) <= 5);
+		Lose();
+		Assert.Contains(Pieces(), p => p.GetComponent<TileScript>() && Reach(p.gridCell) == 0);
 		Assert.Equal(EScene.End, Scene.GetState());
 		Assert.Equal(0.1f, Time.timeScale);
 		Play.Until(() => Open(Play.Game.levelEndPanelScript), 2);
 		Assert.Equal(result, Play.Game.resultLabel.text);
 		Assert.Equal(stored, SaveDataScript.instance.GetScore());
+		Assert.Equal(Scene.Score(), SocialControllerScript.instance.latestScore);
+		Assert.Equal(result == "NEW RECORD" ? Scene.Score() : 0, SocialControllerScript.instance.bestScore);
+		ValueAndChangeDisplayScript tokens = Play.Game.tokenDisplay;
+		Assert.Equal("+2 NEW", tokens.changeLabel.text);
+		Scenes.Run(3);
+		Assert.Equal(("2", ""), (tokens.valueLabel.text, tokens.changeLabel.text));
 	}
 
 	/// <summary>Job 6: with tokens a loss offers one paid continue that clears round the paddle; a second loss and a decline go to the level end.</summary>
@@ -232,8 +240,9 @@ public class FlowTests
 		GameControllerScript game = Play.Game;
 		SaveDataScript.instance.SetTokens(50);
 		Play.StartRound();
-		Lose(3);
+		Lose();
 		Play.Until(() => Open(game.continuePanelScript), 2);
+		Assert.Equal(0, SocialControllerScript.instance.latestScore);
 		List<GridEntityScript> pieces = Pieces();
 		Assert.Contains(pieces, p => Reach(p.gridCell) <= Play.Grid.rowsToClearOnContinue);
 		Assert.Contains(pieces, p => Reach(p.gridCell) > Play.Grid.rowsToClearOnContinue);
@@ -242,17 +251,19 @@ public class FlowTests
 		Assert.Equal(EGameState.Ingame, game.GetState());
 		Assert.Equal(EGrid.Launch, Play.Grid.GetState());
 		Assert.Equal(pieces.Where(p => Reach(p.gridCell) > Play.Grid.rowsToClearOnContinue), Pieces());
-		Lose(3);
+		Lose();
 		Play.Until(() => Open(game.levelEndPanelScript), 2);
 		Assert.Equal(PanelScript.EState.Closed, game.continuePanelScript.GetPanelState());
 		Scenes.Do("title");
 		Scenes.Do("play");
 		Play.Until(() => Play.Grid.GetState() == EGrid.Launch, 5);
-		Lose(3);
+		Lose();
 		Play.Until(() => Open(game.continuePanelScript), 2);
+		Assert.NotEqual(Scene.Score(), SocialControllerScript.instance.latestScore);
 		Scenes.Do("decline");
 		Play.Until(() => Open(game.levelEndPanelScript), 2);
 		Assert.Equal(30, SaveDataScript.instance.GetTokens());
+		Assert.Equal(Scene.Score(), SocialControllerScript.instance.latestScore);
 	}
 
 	/// <summary>Job 7: back to the title with the new best, and a new game starts from a fresh score.</summary>
@@ -261,7 +272,7 @@ public class FlowTests
 	{
 		Play.Boot();
 		Play.StartRound();
-		Lose(5);
+		Lose();
 		Play.Until(() => Open(Play.Game.levelEndPanelScript), 2);
 		int score = Scene.Score();
 		Assert.True(score > 1);

@@ -180,23 +180,34 @@ public class GridRuleTests
 		}
 	}
 
-	/// <summary>CheckForGameOver after DropTiles: a tile, token or special landing within gameOverDistance on both axes ends the game; one a cell further, or a pickup ball, does not.</summary>
-	[Theory]
-	[InlineData(EType.NormalTile)]
-	[InlineData(EType.Token)]
-	[InlineData(EType.Special)]
-	public void PieceInReachOfThePaddleEndsTheGame(EType type)
+	/// <summary>CheckForGameOver after DropTiles: a tile hopping beside the paddle plays on; one landing on its cell tiles the paddle and ends the game.</summary>
+	[Fact]
+	public void TileOnThePaddleEndsTheGame()
 	{
 		Play.Boot();
 		Play.StartRound();
 		Clear();
-		Place(type, 3, 10);
-		Place(type, 5, 9);
-		Place(EType.Ball, 4, 9);
+		Place(EType.NormalTile, 3, 9);
 		Assert.Equal(GState.Launch, RoundEnd());
+		Round();
+		Play.Until(() => Grid.paddle.state == PaddleScript.EState.Tiled, 1);
+		Play.Until(() => Grid.GetState() == GState.Death, 5);
+	}
+
+	/// <summary>CullPickups before each drop: a token, special or pickup ball beside the paddle goes (the ball counted as caught) instead of ending the game; one a cell further stays.</summary>
+	[Fact]
+	public void PickupsBesideThePaddleAreCulled()
+	{
+		Play.Boot();
+		Play.StartRound();
 		Clear();
-		Place(type, 4, 9);
-		Assert.Equal(GState.Death, RoundEnd());
+		var near = new[] { Place(EType.Token, 4, 8), Place(EType.Special, 2, 7), Place(EType.Ball, 3, 6) };
+		GridEntityScript far = Place(EType.Token, 5, 7);
+		Assert.Equal(GState.Launch, RoundEnd());
+		Assert.All(near, e => Assert.False(e.gameObject.activeSelf));
+		Assert.True(far.gameObject.activeSelf);
+		Scenes.Run(0.1f);
+		Assert.Equal("2", Grid.paddle.ballCountLabel.text);
 	}
 
 	/// <summary>ContinueGame (paying on the continue panel): pieces within rowsToClearOnContinue of the paddle go, those beyond stay.</summary>
@@ -207,7 +218,7 @@ public class GridRuleTests
 		SaveDataScript.instance.SetTokens(100);
 		Play.StartRound();
 		Clear();
-		Place(EType.NormalTile, 4, 9);
+		Place(EType.NormalTile, 3, 8);
 		Assert.Equal(GState.Death, RoundEnd());
 		Play.Until(() => Play.Game.continuePanelScript.GetPanelState() == PanelScript.EState.Open, 10);
 		Clear();

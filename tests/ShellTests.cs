@@ -113,14 +113,13 @@ public class ShellTests
 		Assert.Equal(EGameState.Ingame, Game.GetState());
 	}
 
-	/// <summary>Job 17: the screen aspect sets the camera's orthographic size and its rig's tilt.</summary>
+	/// <summary>Job 17: the screen aspect (the start's --screen) sets the camera's orthographic size and its rig's tilt.</summary>
 	[Fact]
 	public void CameraFollowsAspect()
 	{
-		Play.Boot();
+		Scenes.Boot(new Options { save = Directory.CreateTempSubdirectory("game-test").FullName, width = 1440 });
+		Scenes.Run(1);
 		CameraScript cam = GameSceneScript.instance.gameCamera;
-		Screen.width = 1440;
-		Engine.Step(1f / 60);
 		Assert.Equal(7.4f, cam.GetComponent<Camera>().orthographicSize, 3);
 		Assert.True(cam.transform.parent.localRotation == Quaternion.AngleAxis(-30, Vector3.right));
 		Screen.width = 1080;

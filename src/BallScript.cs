@@ -215,7 +215,7 @@ public class BallScript : MonoBehaviour
                     Vector3 v = gridController.launchPosition - transform.localPosition;
                     v.y = 0.0f;
 
-                    if (v.magnitude > 0.1f && Vector3.Dot(rBody.velocity, v) > 0.0f)
+                    if (v.magnitude > 0.1f && Vector3.Dot(rBody.velocity, v) < 0.0f)
                     {
                         leftStartZone = true;
                     }
@@ -578,9 +578,7 @@ public class BallScript : MonoBehaviour
     public void SetLocalPosition(Vector3 newPosition)
     {
         transform.localPosition = newPosition;
-        // TransformPoint applies this object's own transform to the new position, which matches
-        // the world position only under particular hierarchies.
-        lastPosition = transform.TransformPoint(newPosition);
+        lastPosition = transform.position;
     }
 
     public void SetBall(EBall ball)

@@ -162,7 +162,7 @@ public class GameControllerScript : MonoBehaviour
 		// dynamic font texture before they are first drawn.
 		CacheFonts();
 
-		// The handler is subscribed to a static event and is never unsubscribed in this class.
+		// The handler is subscribed to a static event and unsubscribed in OnDestroy.
 		Font.textureRebuilt += OnFontTextureRebuilt;
 	
 	}
@@ -375,7 +375,10 @@ public class GameControllerScript : MonoBehaviour
 		tokenDisplay.UpdateValue(SaveDataScript.instance.GetTokens(),string.Empty);
 	}
 
-
+	void OnDestroy()
+	{
+		Font.textureRebuilt -= OnFontTextureRebuilt;
+	}
 
 	void OnFontTextureRebuilt(Font changedFont)
 	{
@@ -583,9 +586,9 @@ public class GameControllerScript : MonoBehaviour
 			if(tokensAwarded>0)
 			{
 				tokenDisplay.SetValue(tokensBeforePlay);
-				// This passes the awarded amount, not the new total as the Update loop does: for
-				// example with 40 before and 7 awarded it passes 7, not 47.
-				tokenDisplay.UpdateValue(tokensAwarded, "NEW");
+				// Counts up to the new total, as the Update loop does: for example with 40 before
+				// and 7 awarded it counts from 40 to 47.
+				tokenDisplay.UpdateValue(tokensBeforePlay+tokensAwarded, "NEW");
 			}
 
 			AdControllerScript.instance.EnableBannerAds(true);

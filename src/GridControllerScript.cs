@@ -791,8 +791,9 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 					}
 				}
 
-				// Apply paddle grav source to ball to reflect if ball would be affected
-				if (paddleGravSource && ballScript.state == BallScript.EState.Moving && ballScript.leftStartZone)
+				// Apply paddle grav source to ball to reflect if ball would be affected, once per
+				// ball (on the last pool's pass)
+				if (gravSrcPool == gravSrcPools[gravSrcPools.Length - 1] && paddleGravSource && ballScript.state == BallScript.EState.Moving && ballScript.leftStartZone)
 				{
 					// Balls that ignore the paddle only report whether they are in its range.
 					// Others actually receive its force.
@@ -896,13 +897,12 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 	void GetHighestTileHealths(int[] minHealthPerType, int[] maxHealthPerType, out int minHealth, out int maxHealth, bool ignoreMultipliers = true)
 	{
 		int tileType = 0;
-		minHealth = 1;
+		minHealth = int.MaxValue;
 		maxHealth = 1;
 		foreach (var p in entityPools)
 		{
-			// Min and max start at 1, so a pool with no tiles still reports 1. minHealth can
-			// therefore never exceed 1.
-			int min = 1;
+			// A pool with no tiles reports 1 for both; with no tiles at all minHealth is 1 too.
+			int min = int.MaxValue;
 			int max = 1;
 			var objs = p.GetAllActiveObjectsList();
 			foreach (var obj in objs)
@@ -925,8 +925,10 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 					minHealth = Mathf.Min(minHealth, h);
                 }
 			}
+			minHealthPerType[tileType] = Mathf.Min(min, max);
 			maxHealthPerType[tileType++] = max;
 		}
+		minHealth = Mathf.Min(minHealth, maxHealth);
 	}
 
 	// Returns cellsOccupied[width, height]

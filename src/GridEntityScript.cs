@@ -143,13 +143,13 @@ public class GridEntityScript : MonoBehaviour {
 		destCell = gridCell;
 		
 		IntVector2 possibleDest = gridCell;
-		// A zero offset on an axis steps towards the negative side, so a target on the same column
-		// still probes the cell at x - 1.
-		possibleDest.x += (dist.x > 0 ? 1 : -1);
+		// A zero offset on an axis leaves the probe on the piece's own cell, which is taken, so a
+		// piece never steps off a column or row that it shares with the target.
+		possibleDest.x += (dist.x > 0 ? 1 : (dist.x < 0 ? -1 : 0));
 		bool possibleHorizontalDestFree = !gridController.cellsOccupied[possibleDest.x, possibleDest.y];
 		
 		IntVector2 possibleDest2 = gridCell;
-		possibleDest2.y += (dist.y > 0 ? 1 : -1);
+		possibleDest2.y += (dist.y > 0 ? 1 : (dist.y < 0 ? -1 : 0));
 		bool possibleVerticalDestFree = !gridController.cellsOccupied[possibleDest2.x, possibleDest2.y];
 		
 		// Prefers the vertical step when the vertical gap is at least as large, then falls back to

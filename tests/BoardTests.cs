@@ -162,6 +162,24 @@ public class BoardTests
 		Assert.Equal(side, System.Math.Sign(Moving()[0].rBody.velocity.x));
 	}
 
+	/// <summary>Job 10: the paddle's own pull reaches a ball that has left the start zone once a physics step, not once a gravity pool.</summary>
+	[Fact]
+	public void PaddlePullsEachBallOnce()
+	{
+		Start();
+		Fire();
+		Play.Until(() => Moving().Count == 1 && Moving()[0].leftStartZone, 1);
+		BallScript ball = Moving()[0];
+		Vector3 paddle = Grid.paddle.transform.position;
+		ball.rBody.position = new Vector3(paddle.x + 1.5f, ball.rBody.position.y, paddle.z);
+		Vector3 v = ball.rBody.velocity, force;
+		Grid.paddle.GetComponent<GravitySourceScript>().CalculateInfluence(ball.rBody.position, out force);
+		Engine.Step(Time.fixedDeltaTime);
+		Vector3 pulled = v + force * Time.fixedDeltaTime;
+		pulled.y = v.y = 0;
+		Assert.Equal((pulled.normalized * v.magnitude).x, ball.rBody.velocity.x, 3);
+	}
+
 	/// <summary>Job 10: a seed bomb tile breaking throws four Seed balls that burst after their life.</summary>
 	[Fact]
 	public void SeedBombThrowsSeedsThatBurst()

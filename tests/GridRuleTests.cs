@@ -141,7 +141,7 @@ public class GridRuleTests
 		Assert.Contains(EType.SeedBombTile, seen);
 	}
 
-	/// <summary>MoveToDestination: one step toward the paddle on the wider gap (vertical on a tie), the other axis when blocked, else stay; cellsOccupied follows.</summary>
+	/// <summary>MoveToDestination: one step toward the paddle on the wider gap (vertical on a tie), the other axis when blocked, else stay (never off the paddle's column or row); cellsOccupied follows.</summary>
 	[Fact]
 	public void PiecesHopOneCellTowardThePaddle()
 	{
@@ -152,6 +152,7 @@ public class GridRuleTests
 		Place(EType.NormalTile, 5, 6);
 		Place(EType.NormalTile, 0, 1);
 		Place(EType.NormalTile, 1, 0);
+		Place(EType.NormalTile, 3, 5);
 		var hops = new (GridEntityScript e, IntVector2 from, IntVector2 to)[]
 		{
 			(Place(EType.NormalTile, 3, 12), new IntVector2(3, 12), new IntVector2(3, 11)),
@@ -160,6 +161,7 @@ public class GridRuleTests
 			(Place(EType.NormalTile, 5, 2), new IntVector2(5, 2), new IntVector2(4, 2)),
 			(Place(EType.Ball, 6, 6), new IntVector2(6, 6), new IntVector2(6, 7)),
 			(Place(EType.NormalTile, 0, 0), new IntVector2(0, 0), new IntVector2(0, 0)),
+			(Place(EType.NormalTile, 3, 4), new IntVector2(3, 4), new IntVector2(3, 4)),
 		};
 		foreach (var h in hops)
 		{

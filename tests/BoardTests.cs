@@ -61,7 +61,7 @@ public class BoardTests
 		Play.Until(() => Grid.GetState() == GridControllerScript.EState.Launch, 15);
 	}
 
-	/// <summary>Job 8: a pickup ball hit by a ball flies off and adds a ball; a token pays 1 × the config multiplier.</summary>
+	/// <summary>A pickup ball hit by a ball flies off and adds a ball; a token pays 1 × the config multiplier.</summary>
 	[Fact]
 	public void PickupBallAddsBallAndTokenPaysMultiplier()
 	{
@@ -75,7 +75,7 @@ public class BoardTests
 		Assert.Equal("2", Grid.paddle.ballCountLabel.text);
 	}
 
-	/// <summary>Job 9: Death releases the ball; a used special goes when the next row comes, an unused one stays.</summary>
+	/// <summary>Death releases the ball; a used special goes when the next row comes, an unused one stays.</summary>
 	[Fact]
 	public void DeathEndsBallAndUsedSpecialsGoAtNextRow()
 	{
@@ -89,7 +89,7 @@ public class BoardTests
 		Assert.Contains(unused.gameObject, Play.Active(EType.Special));
 	}
 
-	/// <summary>Job 9: a Splitter splits a regular ball into two moving balls 60° apart.</summary>
+	/// <summary>A Splitter splits a regular ball into two moving balls 60° apart.</summary>
 	[Fact]
 	public void SplitterSplitsBall()
 	{
@@ -102,7 +102,7 @@ public class BoardTests
 		Assert.Equal(60, Vector3.Angle(balls[0].rBody.velocity, balls[1].rBody.velocity), 1);
 	}
 
-	/// <summary>Job 9: a Cannon fires two Cannon balls in opposite directions.</summary>
+	/// <summary>A Cannon fires two Cannon balls in opposite directions.</summary>
 	[Fact]
 	public void CannonFiresBothWays()
 	{
@@ -115,7 +115,7 @@ public class BoardTests
 		Assert.Equal(180, Vector3.Angle(cannon[0].rBody.velocity, cannon[1].rBody.velocity), 1);
 	}
 
-	/// <summary>Job 9: Through makes a regular ball pass the paddle once, then it is a normal ball again.</summary>
+	/// <summary>Through makes a regular ball pass the paddle once, then it is a normal ball again.</summary>
 	[Fact]
 	public void ThroughBallPassesPaddleOnce()
 	{
@@ -132,7 +132,7 @@ public class BoardTests
 		Assert.Equal(LayerMask.NameToLayer("Ball"), ball.gameObject.layer);
 	}
 
-	/// <summary>Job 9: a Laser hits every tile in its row (axis 1, 3) or its column (axis 0, 2).</summary>
+	/// <summary>A Laser hits every tile in its row (axis 1, 3) or its column (axis 0, 2).</summary>
 	[Theory]
 	[InlineData(1)]
 	[InlineData(2)]
@@ -148,7 +148,7 @@ public class BoardTests
 		Assert.Equal(axis % 2 == 1 ? 5 : 4, column.health);
 	}
 
-	/// <summary>Job 10: during play a magnet tile pulls a passing ball toward it, a fan pushes it away.</summary>
+	/// <summary>During play a magnet tile pulls a passing ball toward it, a fan pushes it away.</summary>
 	[Theory]
 	[InlineData(EType.MagnetTile, 1)]
 	[InlineData(EType.FanTile, -1)]
@@ -162,7 +162,7 @@ public class BoardTests
 		Assert.Equal(side, System.Math.Sign(Moving()[0].rBody.velocity.x));
 	}
 
-	/// <summary>Job 10: the paddle's own pull reaches a ball that has left the start zone once a physics step, not once a gravity pool.</summary>
+	/// <summary>The paddle's own pull reaches a ball that has left the start zone once a physics step, not once a gravity pool.</summary>
 	[Fact]
 	public void PaddlePullsEachBallOnce()
 	{
@@ -180,7 +180,7 @@ public class BoardTests
 		Assert.Equal((pulled.normalized * v.magnitude).x, ball.rBody.velocity.x, 3);
 	}
 
-	/// <summary>Job 10: a seed bomb tile breaking throws four Seed balls that burst after their life.</summary>
+	/// <summary>A seed bomb tile breaking throws four Seed balls that burst after their life.</summary>
 	[Fact]
 	public void SeedBombThrowsSeedsThatBurst()
 	{
@@ -192,7 +192,7 @@ public class BoardTests
 		Play.Until(() => seeds() == 0, 3);
 	}
 
-	/// <summary>Job 10: a spawned tile's health is multiplied (diamond × 3); a loaded one keeps the saved value.</summary>
+	/// <summary>A spawned tile's health is multiplied (diamond × 3); a loaded one keeps the saved value.</summary>
 	[Fact]
 	public void TileHealthMultipliedUnlessLoaded()
 	{
@@ -214,7 +214,7 @@ public class BoardTests
 			.Select(p => $"{p.e.type}{p.e.gridCell.x},{p.e.gridCell.y}:{p.t?.health}").OrderBy(s => s));
 	}
 
-	/// <summary>Job 11: pausing in play saves the board of the last aim; the next start restores it and the ball count.</summary>
+	/// <summary>Pausing in play saves the board of the last aim; the next start restores it and the ball count.</summary>
 	[Fact]
 	public void PauseSavesBoardOfLastAimAndNextStartRestoresIt()
 	{
@@ -236,7 +236,7 @@ public class BoardTests
 		Assert.Equal("2", Grid.paddle.ballCountLabel.text);
 	}
 
-	/// <summary>Job 11: after a lost game pausing deletes the save.</summary>
+	/// <summary>After a lost game pausing deletes the save.</summary>
 	[Fact]
 	public void LostGameDropsTheSave()
 	{
@@ -253,7 +253,7 @@ public class BoardTests
 		Assert.False(File.Exists(file));
 	}
 
-	/// <summary>Job 11: a save is restored only when its version is 1 and it holds balls (GridControllerScript.Reset).</summary>
+	/// <summary>A save is restored only when its version is 1 and it holds balls (GridControllerScript.Reset).</summary>
 	[Theory]
 	[InlineData(1, 3, true)]
 	[InlineData(2, 3, false)]
@@ -269,7 +269,7 @@ public class BoardTests
 		Assert.Equal(restored ? "3" : "1", Grid.paddle.ballCountLabel.text);
 	}
 
-	/// <summary>Jobs 12 and 14: an item bought in the shop is paid, owned and active, and after back every ball wears its style; too few tokens buy nothing, owned items are free and no longer count as affordable; all survive a restart.</summary>
+	/// <summary>An item bought in the shop is paid, owned and active, and after back every ball wears its style; too few tokens buy nothing, owned items are free and no longer count as affordable; all survive a restart.</summary>
 	[Fact]
 	public void ShopItemBoughtStylesEveryBall()
 	{

@@ -7,7 +7,7 @@ using EGrid = GridControllerScript.EState;
 using EScene = GameSceneBaseScript.EState;
 
 /// <summary>
-/// The game's main flow (GAPS.md section 7, jobs 1 to 7), played through the host's scenes.
+/// The game's main flow, played through the host's scenes.
 /// </summary>
 public class FlowTests
 {
@@ -54,7 +54,7 @@ public class FlowTests
 		return panel.GetPanelState() == PanelScript.EState.Open;
 	}
 
-	/// <summary>Job 1: Loading covers the screen, then the title opens with the stored best and the intro ball.</summary>
+	/// <summary>Loading covers the screen, then the title opens with the stored best and the intro ball.</summary>
 	[Fact]
 	public void BootShowsTitle()
 	{
@@ -72,7 +72,7 @@ public class FlowTests
 		Assert.True(Play.Grid.introBallRoot.GetComponent<RotateScript>().enabled);
 	}
 
-	/// <summary>Job 2: play shows the tutorial, holds the countdown until it is hidden, drops a row and aims.</summary>
+	/// <summary>Play shows the tutorial, holds the countdown until it is hidden, drops a row and aims.</summary>
 	[Fact]
 	public void PlayStartsRound()
 	{
@@ -98,7 +98,7 @@ public class FlowTests
 		Assert.All(row, p => Assert.Equal(1, p.GetComponent<TileScript>().health));
 	}
 
-	/// <summary>Job 3: a drag turns arrow and paddle against the drag; release fires numBalls balls launchInterval apart.</summary>
+	/// <summary>A drag turns arrow and paddle against the drag; release fires numBalls balls launchInterval apart.</summary>
 	[Fact]
 	public void DragAimsAndReleaseFires()
 	{
@@ -131,7 +131,7 @@ public class FlowTests
 		}
 	}
 
-	/// <summary>Job 4: hits take one point each, broken tiles leave an effect, AWESOME and WIPEOUT (with tokens) show, the score rises.</summary>
+	/// <summary>Hits take one point each, broken tiles leave an effect, AWESOME and WIPEOUT (with tokens) show, the score rises.</summary>
 	[Fact]
 	public void BallsBreakTiles()
 	{
@@ -180,7 +180,7 @@ public class FlowTests
 		Assert.Equal("2", Play.Game.scoreLabel.text);
 	}
 
-	/// <summary>Job 5: caught balls end the round, a stronger row comes, pieces hop; a tile on the paddle's cell ends the game in slow motion with the result, and the level end counts the game's tokens once.</summary>
+	/// <summary>Caught balls end the round, a stronger row comes, pieces hop; a tile on the paddle's cell ends the game in slow motion with the result, and the level end counts the game's tokens once.</summary>
 	[Theory]
 	[InlineData(0, "NEW RECORD", 9)]
 	[InlineData(20, "BEST 20", 20)]
@@ -232,7 +232,7 @@ public class FlowTests
 		Assert.Equal(("2", ""), (tokens.valueLabel.text, tokens.changeLabel.text));
 	}
 
-	/// <summary>Job 6: with tokens a loss offers one paid continue that clears round the paddle; a second loss and a decline go to the level end.</summary>
+	/// <summary>With tokens a loss offers one paid continue that clears round the paddle; a second loss and a decline go to the level end.</summary>
 	[Fact]
 	public void ContinueOfferedOncePerGame()
 	{
@@ -266,7 +266,7 @@ public class FlowTests
 		Assert.Equal(Scene.Score(), SocialControllerScript.instance.latestScore);
 	}
 
-	/// <summary>Job 7: back to the title with the new best, and a new game starts from a fresh score.</summary>
+	/// <summary>Back to the title with the new best, and a new game starts from a fresh score.</summary>
 	[Fact]
 	public void TitleThenPlayAgain()
 	{

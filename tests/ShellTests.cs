@@ -26,7 +26,7 @@ public class ShellTests
 		return (int)typeof(GameControllerScript).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
 	}
 
-	/// <summary>Job 13: the games button freezes play and lists the products (badges only from an in-date config); select opens the link; again returns.</summary>
+	/// <summary>The games button freezes play and lists the products (badges only from an in-date config); select opens the link; again returns.</summary>
 	[Theory]
 	[InlineData(1)]
 	[InlineData(-1)]
@@ -58,7 +58,7 @@ public class ShellTests
 		Assert.Equal(1f, Time.timeScale);
 	}
 
-	/// <summary>Job 14: the shop opens over the title frozen and goes back; its button's token and arrow follow what the tokens afford.</summary>
+	/// <summary>The shop opens over the title frozen and goes back; its button's token and arrow follow what the tokens afford.</summary>
 	[Fact]
 	public void ShopOpensFrozenAndButtonShowsWhenAffordable()
 	{
@@ -81,7 +81,7 @@ public class ShellTests
 		Assert.False(button.token.activeSelf || button.arrow.activeSelf);
 	}
 
-	/// <summary>Job 15: a timed match ends when its time is up, with nothing at the paddle.</summary>
+	/// <summary>A timed match ends when its time is up, with nothing at the paddle.</summary>
 	[Fact]
 	public void TimedMatchEndsWhenTimeIsUp()
 	{
@@ -93,7 +93,7 @@ public class ShellTests
 		Assert.Equal(GameSceneBaseScript.EState.End, GameSceneScript.instance.GetState());
 	}
 
-	/// <summary>Job 16: Skillz-exclusive: no tokens or continue, score sent as it changes, tournament finished, next match from the level end.</summary>
+	/// <summary>Skillz-exclusive: no tokens or continue, score sent as it changes, tournament finished, next match from the level end.</summary>
 	[Fact]
 	public void SkillzModeReportsScoreAndRunsMatches()
 	{
@@ -113,7 +113,7 @@ public class ShellTests
 		Assert.Equal(EGameState.Ingame, Game.GetState());
 	}
 
-	/// <summary>Job 17: the screen aspect (the start's --screen) sets the camera's orthographic size and its rig's tilt.</summary>
+	/// <summary>The screen aspect (the start's --screen) sets the camera's orthographic size and its rig's tilt.</summary>
 	[Fact]
 	public void CameraFollowsAspect()
 	{
@@ -128,7 +128,7 @@ public class ShellTests
 		Assert.True(cam.transform.parent.localRotation == Quaternion.AngleAxis(-20, Vector3.right));
 	}
 
-	/// <summary>Job 18: escape quits from the title, not while playing.</summary>
+	/// <summary>Escape quits from the title, not while playing.</summary>
 	[Fact]
 	public void EscapeQuitsOnlyOnTitle()
 	{

@@ -590,7 +590,7 @@ public static class Scenes
 		s.Append(grid.introBallRoot.activeSelf ? " | intro ball" : "");
 		// The ball style: the intro ball's on the title, in play the launch (or first moving) ball's.
 		BallScript styleBall = gc.GetState() == EGameState.Title ? grid.introBallRoot.GetComponentInChildren<BallScript>()
-			: gc.GetState() == EGameState.Ingame ? grid.entityPools[0].GetAllActiveObjectsList().Select(o => o.GetComponent<BallScript>()).FirstOrDefault(b => b.state != BallScript.EState.Pickup)
+			: gc.GetState() == EGameState.Ingame ? grid.entityPools[(int)GridEntityScript.EType.Ball].GetAllActiveObjectsList().Select(o => o.GetComponent<BallScript>()).FirstOrDefault(b => b.state != BallScript.EState.Pickup)
 			: null;
 		s.AppendLine(styleBall ? " | ball " + styleBall.type : "");
 		// The shop's items: owned ones, the active one (item 1 when none is set) and the prices of the rest.

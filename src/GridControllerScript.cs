@@ -770,10 +770,10 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 		GravitySourceScript paddleGravSource = paddle.GetComponent<GravitySourceScript>();
 
 		// Prefetch ball and grav source lists
-		var balls = entityPools[0].GetAllActiveObjectsList();
-		// Gravity sources are read from pools 6 and 7 only. Adding another gravity pickup type
-		// needs its pool index added here.
-		var gravSrcPools = new ObjectPoolScript[2] {entityPools[6], entityPools[7]};
+		var balls = entityPools[(int)GridEntityScript.EType.Ball].GetAllActiveObjectsList();
+		// Gravity sources are read from the magnet and fan pools only. Adding another gravity
+		// pickup type needs its pool added here.
+		var gravSrcPools = new ObjectPoolScript[2] {entityPools[(int)GridEntityScript.EType.MagnetTile], entityPools[(int)GridEntityScript.EType.FanTile]};
 		foreach (var gravSrcPool in gravSrcPools)
 		{
 			var gravObjs = gravSrcPool.GetAllActiveObjectsList();
@@ -983,7 +983,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 	{
 		int balls = 0;
 		numBalls = 0;
-		var objs = entityPools[0].GetAllActiveObjectsList();
+		var objs = entityPools[(int)GridEntityScript.EType.Ball].GetAllActiveObjectsList();
 		foreach (var obj in objs)
 		{
 			BallScript b = obj.GetComponent<BallScript>();
@@ -1114,9 +1114,9 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 	void CullSpecials()
 	{
-		// Specials are read from pool index 10 only; the pool order must match the entity type
+		// Specials are read from the Special pool only; the pool order must match the entity type
 		// order used by the NamedArray inspector fields.
-		var objs = entityPools[10].GetAllActiveObjectsList();
+		var objs = entityPools[(int)GridEntityScript.EType.Special].GetAllActiveObjectsList();
 		for (int i = objs.Count -1; i >=0; i--)
 		{
 			var obj = objs[i];
@@ -1236,7 +1236,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 	#region Create Entities
 	BallScript CreateBall()
 	{
-		ObjectPoolScript pool = entityPools[0];
+		ObjectPoolScript pool = entityPools[(int)GridEntityScript.EType.Ball];
 		var obj = pool.GetFreeObject(false);
 		if (!obj)
 		{
@@ -1501,7 +1501,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 	private void ClearActiveBalls()
 	{
-		var objs = entityPools[0].GetAllActiveObjectsList();
+		var objs = entityPools[(int)GridEntityScript.EType.Ball].GetAllActiveObjectsList();
 		for (int i = objs.Count - 1; i >= 0; --i)
 		{
 			var obj = objs[i];
@@ -1558,7 +1558,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 	public void SetShopItem(GameSceneScript.EShopItem shopItem)
 	{
-		var items = entityPools[0].GetAllObjects();
+		var items = entityPools[(int)GridEntityScript.EType.Ball].GetAllObjects();
 		BallScript.EBall ball = GameSceneScript.instance.GetBallFromShopItem(shopItem);
 		foreach(GameObject obj in items)
 		{
@@ -1681,7 +1681,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 		lastGameSnapshot = SerializeDataScript.DeserializeData(gameSaveFilename) as GameSave;
 
 		// Invalidate data if its corrupt.
-		if (lastGameSnapshot != null && lastGameSnapshot.version != 1)
+		if (lastGameSnapshot != null && lastGameSnapshot.version != GameSave.gameSaveVersion)
 		{
 			lastGameSnapshot = null; // This forces new game to spawn.
 
@@ -1708,7 +1708,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 		if (gameSave != null)
 		{
-			gameSave.version = 1;
+			gameSave.version = GameSave.gameSaveVersion;
 			// Populate GameSave data
 			gameSave.newTileHealth = newTileHealth; // Not started new screen yet, store tile health.
 			gameSave.numBalls = numBalls;

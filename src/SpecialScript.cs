@@ -135,7 +135,7 @@ public class SpecialScript : MonoBehaviour {
 		case EType.Splitter:
 			if (ball.isRegularBall)
 			{
-				ObjectPoolScript pool = GameSceneScript.instance.gridController.entityPools[0];
+				ObjectPoolScript pool = GameSceneScript.instance.gridController.entityPools[(int)GridEntityScript.EType.Ball];
 				GameObject go = pool.GetFreeObject();
 				if (go)
 				{
@@ -156,7 +156,7 @@ public class SpecialScript : MonoBehaviour {
 			// Cannon balls do not trigger a cannon, so its own shots cannot set it off again.
 			if (ball.type != BallScript.EBall.Cannon)
 			{
-				ObjectPoolScript pool = GameSceneScript.instance.gridController.entityPools[0];
+				ObjectPoolScript pool = GameSceneScript.instance.gridController.entityPools[(int)GridEntityScript.EType.Ball];
 				GameObject go = pool.GetFreeObject();
 				if (go)
 				{

@@ -123,7 +123,7 @@ public class TileScript : MonoBehaviour {
 
 		if (entity.type == GridEntityScript.EType.SeedBombTile)
 		{
-			ObjectPoolScript pool = grid.entityPools[0];
+			ObjectPoolScript pool = grid.entityPools[(int)GridEntityScript.EType.Ball];
 			foreach (Vector3 dir in axes)
 			{
 				go = pool.GetFreeObject(false);

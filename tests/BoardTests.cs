@@ -286,7 +286,7 @@ public class BoardTests
 		Scenes.Do("back");
 		for (int boot = 0; boot < 2; boot++)
 		{
-			IEnumerable<BallScript> balls = Grid.entityPools[0].GetAllObjects().Select(g => g.GetComponent<BallScript>())
+			IEnumerable<BallScript> balls = Grid.entityPools[(int)EType.Ball].GetAllObjects().Select(g => g.GetComponent<BallScript>())
 				.Append(Grid.introBallRoot.GetComponentInChildren<BallScript>(true));
 			foreach (BallScript ball in balls)
 			{
@@ -302,7 +302,7 @@ public class BoardTests
 
 	static BallScript Shoot(int x, int y, EBall style)
 	{
-		ObjectPoolScript pool = Grid.entityPools[0];
+		ObjectPoolScript pool = Grid.entityPools[(int)EType.Ball];
 		BallScript ball = pool.GetFreeObject(false).GetComponent<BallScript>();
 		ball.Reset(Grid, pool);
 		ball.transform.SetParent(Grid.grid.transform);

@@ -518,9 +518,7 @@ public class BallScript : MonoBehaviour
     }
     void CheckPositionValid()
     {
-        bool validPos = true;
-
-        validPos = gridController.grid.gridOuterBounds.Contains(transform.position);
+        bool validPos = gridController.grid.gridOuterBounds.Contains(transform.position);
         if (!validPos)
         {
             entity.Release();

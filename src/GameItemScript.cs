@@ -27,7 +27,7 @@ public class GameItemScript : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		(GetComponent("UIDragScrollView") as UIDragScrollView).scrollView = GetComponentInParent<UIScrollView>();
+		GetComponent<UIDragScrollView>().scrollView = GetComponentInParent<UIScrollView>();
 		gamesPanel = GetComponentInParent<DramemexGamesPanelScript>();
 	}
 	
@@ -42,11 +42,11 @@ public class GameItemScript : MonoBehaviour
 			if(MathsExtentionScript.TryGetValue<string>(product,bannerImageKey,out bannerFilename))
 			{
 			
-				DateTime aDateTime;
-				WWW test = BackgroundLoadManagerScript.instance.GetFileData(bannerFilename,out aDateTime);
-				if(test!=null)
+				DateTime fileDate;
+				WWW bannerFile = BackgroundLoadManagerScript.instance.GetFileData(bannerFilename,out fileDate);
+				if(bannerFile!=null)
 				{
-					Texture2D tex = test.texture;
+					Texture2D tex = bannerFile.texture;
 					if(tex.width>=32)
 					{
 						itemSprite.mainTexture = tex;
@@ -62,9 +62,9 @@ public class GameItemScript : MonoBehaviour
 		// the menu is open.
 		if(product!=null)
 		{
-			bool b = false;
-			MathsExtentionScript.TryGetValue<bool>(product,"installed",out b);
-			installedIcon.SetActive(b);
+			bool installed = false;
+			MathsExtentionScript.TryGetValue<bool>(product,"installed",out installed);
+			installedIcon.SetActive(installed);
 		}
 	
 	}
@@ -110,9 +110,9 @@ public class GameItemScript : MonoBehaviour
 			notificationDisplay.SetActive(false);
 		}
 		
-		bool b = false;
-		MathsExtentionScript.TryGetValue<bool>(product,"installed",out b);
-		installedIcon.SetActive(b);
+		bool installed = false;
+		MathsExtentionScript.TryGetValue<bool>(product,"installed",out installed);
+		installedIcon.SetActive(installed);
 	}
 	
 	public void OnItemSelected()

@@ -180,22 +180,22 @@ public class GridControllerScript : MonoBehaviour
 	{
 		introBallMovement = introBallRoot.GetComponentInChildren<MovementScript>();
 
-this.maxHealthPerType	 = new int[this.entityPools.Length];
-this.minHealthPerType	 = new int[this.entityPools.Length];
-this.grid	 = GetComponent<GridScript>();
-this.swipe	 = GetComponent<SwipeDetectionScript>();
-launchArrow.SetArrow(Vector3.forward, 0, true);
-launchArrow.gameObject.SetActive(false);
-paddlePosition = new IntVector2(grid.numCells.x / 2, grid.numCells.y / 2);
-introBallOnscreenPos = introBallMovement.transform.localPosition;
-introBallOffscreenPos = Vector3.zero;
-introBallScale = introBallMovement.transform.localScale;
+		maxHealthPerType = new int[entityPools.Length];
+		minHealthPerType = new int[entityPools.Length];
+		grid = GetComponent<GridScript>();
+		swipe = GetComponent<SwipeDetectionScript>();
+		launchArrow.SetArrow(Vector3.forward, 0, true);
+		launchArrow.gameObject.SetActive(false);
+		paddlePosition = new IntVector2(grid.numCells.x / 2, grid.numCells.y / 2);
+		introBallOnscreenPos = introBallMovement.transform.localPosition;
+		introBallOffscreenPos = Vector3.zero;
+		introBallScale = introBallMovement.transform.localScale;
 
-introBallScript = introBallRoot.GetComponentInChildren<BallScript>();
-introBallScript.SetLocalPosition(introBallOffscreenPos);
-introBallMovement.localScale = Vector3.zero;
+		introBallScript = introBallRoot.GetComponentInChildren<BallScript>();
+		introBallScript.SetLocalPosition(introBallOffscreenPos);
+		introBallMovement.localScale = Vector3.zero;
 
-cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
+		cellsOccupied = new bool[grid.numCells.x, grid.numCells.y];
 	}
 
 	void Start()
@@ -221,7 +221,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 	{
 		if (state == EState.Play)
 		{
-			ProccessGravitySources();
+			ProcessGravitySources();
 		}
 	}
 	#endregion
@@ -764,7 +764,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 
 	#region Gravity sources
-	void ProccessGravitySources()
+	void ProcessGravitySources()
 	{
 		// Get paddle's grav source
 		GravitySourceScript paddleGravSource = paddle.GetComponent<GravitySourceScript>();
@@ -799,8 +799,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 					// Others actually receive its force.
 					if (ballScript.ignorePaddle)
 					{
-						Vector3 temp;
-						ballScript.wouldBeAffectedByPaddleGravity = paddleGravSource.CalculateInfluence(ballScript.rBody.position, out temp) != 0;
+						ballScript.wouldBeAffectedByPaddleGravity = paddleGravSource.CalculateInfluence(ballScript.rBody.position, out _) != 0;
 					}
 					else
 					{
@@ -833,8 +832,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 			{
 				int totalBalls;
 				GetNumberOfBalls(BallScript.EState.Moving, out totalBalls);
-				int val = (numBalls - totalBalls);
-				paddleDestValue = val;
+				paddleDestValue = numBalls - totalBalls;
 			}
 		}
 		else
@@ -910,20 +908,20 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 				TileScript t = obj.GetComponent<TileScript>();
 				if (t)
 				{
-                    int h = t.health;
-                    if (ignoreMultipliers)
-                    {
-                        // Health is divided by the tile's multiplier so that boosted tiles do not
-                        // stretch the colour range. For example, health 30 at multiplier 3 counts
-                        // as 10.
-                        h = Mathf.RoundToInt(h / t.healthMultiplier);
-                    }
+					int h = t.health;
+					if (ignoreMultipliers)
+					{
+						// Health is divided by the tile's multiplier so that boosted tiles do not
+						// stretch the colour range. For example, health 30 at multiplier 3 counts
+						// as 10.
+						h = Mathf.RoundToInt(h / t.healthMultiplier);
+					}
 
-                    max = Mathf.Max(max, h);
-                    min = Mathf.Min(min, h);
+					max = Mathf.Max(max, h);
+					min = Mathf.Min(min, h);
 					maxHealth = Mathf.Max(maxHealth, h);
 					minHealth = Mathf.Min(minHealth, h);
-                }
+				}
 			}
 			minHealthPerType[tileType] = Mathf.Min(min, max);
 			maxHealthPerType[tileType++] = max;
@@ -967,12 +965,12 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 		}
 
 		MathsExtentionScript.Shuffle(spaces, oneWay:false);
-        // This places no more tokens than there are free cells; any excess is dropped.
-        int tokensToPlace = Mathf.Min(tokens, spaces.Count);
-        for (int i=0; i<tokensToPlace; ++i)
-        {
-            CreateEntity(spaces[i], 1, GridEntityScript.EType.Token);
-        }
+		// This places no more tokens than there are free cells; any excess is dropped.
+		int tokensToPlace = Mathf.Min(tokens, spaces.Count);
+		for (int i=0; i<tokensToPlace; ++i)
+		{
+			CreateEntity(spaces[i], 1, GridEntityScript.EType.Token);
+		}
 
 		// Play sound
 		SFXControllerScript.instance.PlaySound(break100Sound, 1, false, false);
@@ -1039,7 +1037,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 			{
 				var obj = objs[i];
 				GridEntityScript e = obj.GetComponent<GridEntityScript>();
-				TileScript tileScript	 = obj.GetComponent<TileScript>();
+				TileScript tileScript = obj.GetComponent<TileScript>();
 				if (tileScript)
 				{
 					// Tiles already dying are skipped so one Eliminate is not issued twice. Each
@@ -1269,8 +1267,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 	void UpdateLaunchBallPosition(BallScript ball)
 	{
-		Vector3 pos = launchPosition;
-		ball.SetLocalPosition(pos);
+		ball.SetLocalPosition(launchPosition);
 		ball.transform.localRotation = Quaternion.LookRotation(launchDir);
 	}
 
@@ -1281,11 +1278,11 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 
 	void CreateNewEntities()
 	{
-		float[] randomTypeHealth	 = MathfExt.ArrayLerp(this.easyEntityTypePerRowMin, this.hardEntityTypePerRowMin, GameSceneScript.instance.Difficulty());
-		float[] maxTypeHealth	 = MathfExt.ArrayLerp(this.easyEntityTypePerRowMax, this.hardEntityTypePerRowMax, GameSceneScript.instance.Difficulty());
-		float[] typeWeights		 = MathfExt.ArrayLerp(this.easyEntityTypeWeight, this.hardEntityTypeWeight, GameSceneScript.instance.Difficulty());
-		float[] numEntityWeights	 = MathfExt.ArrayLerp(this.easyNumberOfEntitiesPerRowWeights, this.hardNumberOfEntitiesPerRowWeights, GameSceneScript.instance.Difficulty());
-		float[] spawnDirectionWeights	 = MathfExt.ArrayLerp(this.easySpawnDirectionWeights, this.hardSpawnDirectionWeights, GameSceneScript.instance.Difficulty());
+		float[] entityTypePerRowMin = MathfExt.ArrayLerp(easyEntityTypePerRowMin, hardEntityTypePerRowMin, GameSceneScript.instance.Difficulty());
+		float[] entityTypePerRowMax = MathfExt.ArrayLerp(easyEntityTypePerRowMax, hardEntityTypePerRowMax, GameSceneScript.instance.Difficulty());
+		float[] typeWeights = MathfExt.ArrayLerp(easyEntityTypeWeight, hardEntityTypeWeight, GameSceneScript.instance.Difficulty());
+		float[] numEntityWeights = MathfExt.ArrayLerp(easyNumberOfEntitiesPerRowWeights, hardNumberOfEntitiesPerRowWeights, GameSceneScript.instance.Difficulty());
+		float[] spawnDirectionWeights = MathfExt.ArrayLerp(easySpawnDirectionWeights, hardSpawnDirectionWeights, GameSceneScript.instance.Difficulty());
 
 
 		ESpawnDirection dir = (ESpawnDirection)RandomExt.WeightedRange(spawnDirectionWeights);
@@ -1328,7 +1325,7 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 		{
 			// A type is excluded when the current tile health has not reached its unlock level or
 			// its lerped per-row maximum rounds to 0.
-			if (this.entityTypeAvailableFrom[i] > newTileHealth || Mathf.RoundToInt(maxTypeHealth[i]) == 0)
+			if (this.entityTypeAvailableFrom[i] > newTileHealth || Mathf.RoundToInt(entityTypePerRowMax[i]) == 0)
 			{
 				typeWeights[i] = 0;
 			}
@@ -1347,19 +1344,19 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 				break;
 			}
 			// if block has already been selected too many times, pick another block up to that many
-			for (int nBlock = 0; nBlock < randomTypeHealth.Length; nBlock++)
+			for (int nBlock = 0; nBlock < entityTypePerRowMin.Length; nBlock++)
 			{
 				if (this.entityTypeAvailableFrom[nBlock] <= newTileHealth &&
-				    Mathf.RoundToInt(randomTypeHealth[nBlock]) > 0)
+				    Mathf.RoundToInt(entityTypePerRowMin[nBlock]) > 0)
 				{
 					randBlock = nBlock;
-					randomTypeHealth[nBlock]--;
+					entityTypePerRowMin[nBlock]--;
 					break;
 				}
 			}
 
 			// Count block, stop picking it once its maximum is reached
-			if (++entityCounter[randBlock] >= Mathf.RoundToInt(maxTypeHealth[randBlock]))
+			if (++entityCounter[randBlock] >= Mathf.RoundToInt(entityTypePerRowMax[randBlock]))
 			{
 				typeWeights[randBlock] = 0;
 			}
@@ -1748,10 +1745,10 @@ cellsOccupied	 = new bool[this.grid.numCells.x, this.grid.numCells.y];
 					}
 					else if (special)
 					{
-                        item.health = 0;
-                        item.specialType = special.type;
-                        item.axis = special.axis;
-                    }
+						item.health = 0;
+						item.specialType = special.type;
+						item.axis = special.axis;
+					}
 					else // If its neither a tile or special (damage and token).
 					{
 						item.health = 0;

@@ -94,7 +94,7 @@ public class GridEntityScript : MonoBehaviour {
 		movement.localPosition = pos + offBoardPos;
 		movement.MoveTo(pos, true, MovementScript.EMode.Time, 0.5f, 0f);
 		movement.AddArcToMove(Vector3.up * 4f, MovementScript.EArcMode.Pow, 2f);
-		movement.AddFinishedCallback(MoveFinsihed);
+		movement.AddFinishedCallback(MoveFinished);
 		SendMessage("MoveStart", SendMessageOptions.DontRequireReceiver);
 
 		if (faceDirection)
@@ -191,7 +191,7 @@ public class GridEntityScript : MonoBehaviour {
 				movement.RotateTo(Quaternion.LookRotation(face, Vector3.up), true, MovementScript.EMode.Time, gridController.dropTime * 0.5f, delay);
 
 
-			movement.AddFinishedCallback(MoveFinsihed);
+			movement.AddFinishedCallback(MoveFinished);
 			SendMessage("MoveStart", SendMessageOptions.DontRequireReceiver);
 		}
 	}
@@ -200,7 +200,7 @@ public class GridEntityScript : MonoBehaviour {
 	/// Called when a hop ends; commits destCell as the new gridCell, which also re-marks it as
 	/// taken.
 	/// </summary>
-	public void MoveFinsihed()
+	public void MoveFinished()
 	{
 		IntVector2 dir = (destCell - gridCell);
 		Vector3 dir3 = (Vector3)dir;

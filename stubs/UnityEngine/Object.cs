@@ -178,7 +178,6 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-		public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
 		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
 		public T[] GetComponentsInChildren<T>() => Tree(false).SelectMany(g => g.components).OfType<T>().ToArray();
@@ -226,7 +225,6 @@ namespace UnityEngine
 		public override string name { get => gameObject.name; set => gameObject.name = value; }
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Component GetComponent(string type) => gameObject.GetComponent(type);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
